@@ -1,0 +1,182 @@
+using Fleck;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using System.Runtime.CompilerServices;
+
+namespace WeightScale
+{
+    public class WebSocketServerManager
+    {
+        /// <summary>
+        /// Keyed by connection, so each socket appears at most once; the value is its connection
+        /// id.
+        /// </summary>
+        public Dictionary<IWebSocketConnection, string> clients;
+        public WebSocketServer server;
+        public event Action<string> OnClientConnected;
+        public event Action<string> OnClientDisconnected;
+        public event Action<string, string> OnMessageReceived;
+
+        public bool IsRunning = false;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public WebSocketServerManager()
+        {
+            clients = new Dictionary<IWebSocketConnection, string>();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Start()
+        {
+            try
+            {
+                // Existing clients and the old server are closed before the IsRunning check.
+                try
+                {
+                    foreach (var client in clients.Keys.ToList())
+                    {
+                        client.Close();
+                    }
+
+                    clients.Clear();
+
+                    if (server != null)
+                    {
+                        server.Dispose();
+                    }
+                }
+                catch
+                {
+                    //ignore
+                }
+
+                if (IsRunning)
+                {
+                    return;
+                }
+                FleckLog.Level = Fleck.LogLevel.Info;
+                // The second argument enables dual stack, so the server listens on IPv4 and IPv6
+                // on socketPort.
+                server = new WebSocketServer(GlobalStatic.socketPort, true);
+                server.Start(socket =>
+                {
+                    try
+                    {
+                        socket.OnOpen = () =>
+                        {
+                            try
+                            {
+                                string clientId = socket.ConnectionInfo.Id.ToString();
+                                // Connections are added on open and removed on close, so only open
+                                // sockets get broadcasts.
+                                clients[socket] = clientId;
+                                OnClientConnected?.Invoke(clientId);
+                            }
+                            catch
+                            {
+                                //ignored
+                            }
+                        };
+
+                        socket.OnClose = () =>
+                        {
+                            try
+                            {
+                                string clientId = socket.ConnectionInfo.Id.ToString();
+                                clients.Remove(socket);
+                                OnClientDisconnected?.Invoke(clientId);
+                            }
+                            catch
+                            {
+                                //ignored
+                            }
+                        };
+
+                        socket.OnMessage = message =>
+                        {
+                            try
+                            {
+                                string clientId = socket.ConnectionInfo.Id.ToString();
+                                OnMessageReceived?.Invoke(clientId, message);
+                            }
+                            catch
+                            {
+                                //ignored
+                            }
+                        };
+                    }
+                    catch
+                    {
+                        IsRunning = false;
+                    }
+                });
+                // Set once Start has returned, before any client connects.
+                IsRunning = true;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                IsRunning = false;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Stop()
+        {
+            try
+            {
+                // Stop does nothing when the server is not running.
+                if (IsRunning == false)
+                {
+                    return;
+                }
+
+                foreach (var client in clients.Keys.ToList())
+                {
+                    client.Close();
+                }
+
+                clients.Clear();
+
+                server.Dispose();
+                IsRunning = false;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                IsRunning = false;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void SendToAll(string message)
+        {
+            try
+            {
+                // The key list is copied first, so connects and disconnects during the send do not
+                // change what is being enumerated.
+                Parallel.ForEach(clients.Keys.ToList(),
+                    (client) =>
+                    {
+                        // A failed send is ignored per client, so one broken connection never
+                        // stops delivery to the others.
+                        try
+                        {
+                            client.Send(message);
+                        }
+                        catch
+                        {
+                            // ignore
+                        }
+                    });
+            }
+            catch
+            {
+                // ignore
+            }
+        }
+    }
+}
