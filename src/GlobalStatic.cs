@@ -22,6 +22,16 @@ namespace WeightScale
 
         public static bool blockSoftware = false;
 
+        public static Dictionary<string, string> Localization = new Dictionary<string, string>
+        {
+            { "ELLALIN", "ELLALIN" },
+            { "ACTIVELOCK1LASTRUNDATEERROR", "系统时间早于上次运行时间，请校正系统时钟" },
+            { "SERIALPORTOPENED", "串口已打开" },
+            { "SERIALPORTCANNOTBEOPENED", "串口无法打开" }
+        };
+
+        public static string welcome = "WeightScale HTTP listener";
+
         public static modDirectory modDirectory = new modDirectory();
         public static modLicUtil modLicUtil = new modLicUtil();
         public static modMD5 modMD5 = new modMD5();
@@ -492,6 +502,14 @@ namespace WeightScale
         [System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "SetCurrentDirectoryA")]
 
         public static extern long SetCurrentDirectory(string lpPathName);
+    }
+
+    public class modMD5
+    {
+    }
+
+    public class modSHA1
+    {
     }
 
     public class modLicUtil

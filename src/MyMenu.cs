@@ -245,7 +245,7 @@ namespace WeightScale
 		}
 
 		/// <summary>
-		/// Starts the HTTP listener with forceStart set, then derives the Start/Stop enabled states
+		/// Starts the HTTP listener with showError set, then derives the Start/Stop enabled states
 		/// from the listener itself, whatever Start did. Start is enabled exactly when the listener
 		/// is null, not listening, or reading it threw.
 		/// </summary>
@@ -254,7 +254,7 @@ namespace WeightScale
 		{
 			try
 			{
-				GlobalStatic.myHttpListener.Start(forceStart: true);
+				GlobalStatic.myHttpListener.Start(showError: true);
 			}
 			catch (Exception ex)
 			{
@@ -292,7 +292,7 @@ namespace WeightScale
 		}
 
 		/// <summary>
-		/// Same pattern as StartMenuItem_Click. Stop is called with forceStop, and then the buttons
+		/// Same pattern as StartMenuItem_Click. Stop is called with showError, and then the buttons
 		/// are read back from _listener.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -300,7 +300,7 @@ namespace WeightScale
 		{
 			try
 			{
-				GlobalStatic.myHttpListener.Stop(forceStop: true);
+				GlobalStatic.myHttpListener.Stop(showError: true);
 			}
 			catch (Exception ex)
 			{
@@ -364,7 +364,7 @@ namespace WeightScale
 		}
 
 		/// <summary>
-		/// Opens the serial port with forceOpen and then reads comSerial.IsOpen. A null port counts
+		/// Opens the serial port with showmsg and then reads comSerial.IsOpen. A null port counts
 		/// as closed.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -372,7 +372,7 @@ namespace WeightScale
 		{
 			try
 			{
-				MySerialCore.Open(forceOpen: true);
+				MySerialCore.Open(showmsg: true);
 			}
 			catch (Exception ex)
 			{
