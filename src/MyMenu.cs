@@ -215,7 +215,7 @@ namespace WeightScale
 
 		/// <summary>
 		/// Toggles the HTTP autostart flag. It updates the global, the check mark and the
-		/// "autostart" file together, writing "start" or "stop".
+		/// "autostart.config" file that ReadParam reads together, writing "true" or "false".
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void AutoStartMenuItem_Click(object sender, EventArgs e)
@@ -226,16 +226,15 @@ namespace WeightScale
 				{
 					GlobalStatic.autoStart = false;
 					autoStartMenuItem.Checked = false;
-					// The file name is appended straight to StartupPath. If the write fails, the
-					// global and the check mark are already changed, and the error shows in a
-					// message box.
-					System.IO.File.WriteAllText(Application.StartupPath + "autostart", "stop");
+					// If the write fails, the global and the check mark are already changed, and
+					// the error shows in a message box.
+					System.IO.File.WriteAllText(Application.StartupPath + "\\" + "autostart.config", "false");
 				}
 				else
 				{
 					GlobalStatic.autoStart = true;
 					autoStartMenuItem.Checked = true;
-					System.IO.File.WriteAllText(Application.StartupPath + "autostart", "start");
+					System.IO.File.WriteAllText(Application.StartupPath + "\\" + "autostart.config", "true");
 				}
 			}
 			catch (Exception ex)
@@ -336,7 +335,7 @@ namespace WeightScale
 		}
 
 		/// <summary>
-		/// Serial autostart toggle. It persists "start" or "stop" to "serial-autostart" the same
+		/// Serial autostart toggle. It persists "true" or "false" to "serialautostart.config" the same
 		/// way as the HTTP flag.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -348,13 +347,13 @@ namespace WeightScale
 				{
 					GlobalStatic.serialAutoStart = false;
 					serialAutoStartMenuItem.Checked = false;
-					System.IO.File.WriteAllText(Application.StartupPath + "serial-autostart", "stop");
+					System.IO.File.WriteAllText(Application.StartupPath + "\\" + "serialautostart.config", "false");
 				}
 				else
 				{
 					GlobalStatic.serialAutoStart = true;
 					serialAutoStartMenuItem.Checked = true;
-					System.IO.File.WriteAllText(Application.StartupPath + "serial-autostart", "start");
+					System.IO.File.WriteAllText(Application.StartupPath + "\\" + "serialautostart.config", "true");
 				}
 			}
 			catch (Exception ex)
@@ -454,7 +453,7 @@ namespace WeightScale
 		}
 
 		/// <summary>
-		/// WebSocket server autostart toggle, saved to "socket-autostart".
+		/// WebSocket server autostart toggle, saved to "socketautostart.config".
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void SocketAutoStartMenuItem_Click(object sender, EventArgs e)
@@ -465,13 +464,13 @@ namespace WeightScale
 				{
 					GlobalStatic.socketAutoStart = false;
 					socketAutoStartMenuItem.Checked = false;
-					System.IO.File.WriteAllText(Application.StartupPath + "socket-autostart", "stop");
+					System.IO.File.WriteAllText(Application.StartupPath + "\\" + "socketautostart.config", "false");
 				}
 				else
 				{
 					GlobalStatic.socketAutoStart = true;
 					socketAutoStartMenuItem.Checked = true;
-					System.IO.File.WriteAllText(Application.StartupPath + "socket-autostart", "start");
+					System.IO.File.WriteAllText(Application.StartupPath + "\\" + "socketautostart.config", "true");
 				}
 			}
 			catch (Exception ex)
@@ -525,7 +524,7 @@ namespace WeightScale
 		}
 
 		/// <summary>
-		/// Client WebSocket autostart toggle, saved to "client-autostart".
+		/// Client WebSocket autostart toggle, saved to "clientsocketautostart.config".
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void ClientSocketAutoStartMenuItem_Click(object sender, EventArgs e)
@@ -536,13 +535,13 @@ namespace WeightScale
 				{
 					GlobalStatic.clientsocketAutoStart = false;
 					clientsocketAutoStartMenuItem.Checked = false;
-					System.IO.File.WriteAllText(Application.StartupPath + "client-autostart", "stop");
+					System.IO.File.WriteAllText(Application.StartupPath + "\\" + "clientsocketautostart.config", "false");
 				}
 				else
 				{
 					GlobalStatic.clientsocketAutoStart = true;
 					clientsocketAutoStartMenuItem.Checked = true;
-					System.IO.File.WriteAllText(Application.StartupPath + "client-autostart", "start");
+					System.IO.File.WriteAllText(Application.StartupPath + "\\" + "clientsocketautostart.config", "true");
 				}
 			}
 			catch (Exception ex)
@@ -931,8 +930,8 @@ namespace WeightScale
 					serialStopMenuItem.Enabled = false;
 				}
 				// The check mark is set only when the flag's text, trimmed and lowercased, equals
-				// "start". Any other text leaves it unchecked.
-				if (GlobalStatic.serialAutoStart.ToString().Trim().ToLower() == "start")
+				// "true". Any other text leaves it unchecked.
+				if (GlobalStatic.serialAutoStart.ToString().Trim().ToLower() == "true")
 				{
 					serialAutoStartMenuItem.Checked = true;
 				}
@@ -966,7 +965,7 @@ namespace WeightScale
 					startMenuItem.Enabled = true;
 					stopMenuItem.Enabled = false;
 				}
-				if (GlobalStatic.autoStart.ToString().Trim().ToLower() == "start")
+				if (GlobalStatic.autoStart.ToString().Trim().ToLower() == "true")
 				{
 					autoStartMenuItem.Checked = true;
 				}
@@ -1000,7 +999,7 @@ namespace WeightScale
 					socketStartMenuItem.Enabled = true;
 					socketStopMenuItem.Enabled = false;
 				}
-				if (GlobalStatic.socketAutoStart.ToString().Trim().ToLower() == "start")
+				if (GlobalStatic.socketAutoStart.ToString().Trim().ToLower() == "true")
 				{
 					socketAutoStartMenuItem.Checked = true;
 				}
@@ -1034,7 +1033,7 @@ namespace WeightScale
 					clientsocketStartMenuItem.Enabled = true;
 					clientsocketStopMenuItem.Enabled = false;
 				}
-				if (GlobalStatic.clientsocketAutoStart.ToString().Trim().ToLower() == "start")
+				if (GlobalStatic.clientsocketAutoStart.ToString().Trim().ToLower() == "true")
 				{
 					clientsocketAutoStartMenuItem.Checked = true;
 				}
@@ -1176,7 +1175,7 @@ namespace WeightScale
 					serialStartMenuItem.Enabled = true;
 					serialStopMenuItem.Enabled = false;
 				}
-				if (GlobalStatic.serialAutoStart.ToString().Trim().ToLower() == "start")
+				if (GlobalStatic.serialAutoStart.ToString().Trim().ToLower() == "true")
 				{
 					serialAutoStartMenuItem.Checked = true;
 				}
@@ -1210,7 +1209,7 @@ namespace WeightScale
 					startMenuItem.Enabled = true;
 					stopMenuItem.Enabled = false;
 				}
-				if (GlobalStatic.autoStart.ToString().Trim().ToLower() == "start")
+				if (GlobalStatic.autoStart.ToString().Trim().ToLower() == "true")
 				{
 					autoStartMenuItem.Checked = true;
 				}
@@ -1268,7 +1267,7 @@ namespace WeightScale
 			}
 			try
 			{
-				if (GlobalStatic.socketAutoStart.ToString().Trim().ToLower() == "start")
+				if (GlobalStatic.socketAutoStart.ToString().Trim().ToLower() == "true")
 				{
 					socketAutoStartMenuItem.Checked = true;
 				}
@@ -1308,7 +1307,7 @@ namespace WeightScale
 			}
 			try
 			{
-				if (GlobalStatic.clientsocketAutoStart.ToString().Trim().ToLower() == "start")
+				if (GlobalStatic.clientsocketAutoStart.ToString().Trim().ToLower() == "true")
 				{
 					clientsocketAutoStartMenuItem.Checked = true;
 				}

@@ -60,7 +60,7 @@ namespace WeightScale
                 FleckLog.Level = Fleck.LogLevel.Info;
                 // The second argument enables dual stack, so the server listens on IPv4 and IPv6
                 // on socketPort.
-                server = new WebSocketServer(GlobalStatic.socketPort, true);
+                server = new WebSocketServer("ws://0.0.0.0:" + GlobalStatic.socketPort, true);
                 server.Start(socket =>
                 {
                     try

@@ -123,7 +123,7 @@ namespace WeightScale
                 // Create new connection
                 // ----------------------------
                 client1 = new WebSocket(
-                    GlobalStatic.clientsocketPort,
+                    "ws://localhost:" + GlobalStatic.clientsocketPort,
                     "",
                     null,
                     null,
@@ -151,6 +151,7 @@ namespace WeightScale
                     // A new thread is created each time because an aborted Thread cannot be
                     // restarted.
                     autoConnect = new System.Threading.Thread(connect);
+                    autoConnect.IsBackground = true;
                     autoConnect.Start();
                 }
                 catch { }
