@@ -334,7 +334,8 @@ namespace WeightScale
             // and a match overwrites ComPort.config.
             try
             {
-                string content = File.ReadAllText(System.Windows.Forms.Application.StartupPath + "\\" + "vid.config");
+                string vidPath = System.Windows.Forms.Application.StartupPath + "\\" + "vid.config";
+                string content = File.Exists(vidPath) ? File.ReadAllText(vidPath) : "";
                 if (string.IsNullOrWhiteSpace(content))
                 {
                     content = File.ReadAllText(System.Windows.Forms.Application.StartupPath + "\\" + "ComPort.config");
