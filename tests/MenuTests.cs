@@ -26,7 +26,9 @@ namespace WeightScale.Tests
 			{
 				items[i].PerformClick();
 				Assert.Equal("true", File.ReadAllText(Helpers.SettingFile(files[i])));
-				// The mark is taken from the flag before each menu shows.
+				// The mark is taken from the flag when the menu is built and before each menu shows.
+				MyMenu.Set();
+				Assert.True(items[i].Checked);
 				MyMenu.Set1();
 				Assert.True(items[i].Checked);
 				GlobalStatic.ReadParam();

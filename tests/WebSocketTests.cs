@@ -69,6 +69,8 @@ namespace WeightScale.Tests
 				GlobalStatic.clientsocketPort = peerPort.ToString();
 				MyMenu.clientsocketStartMenuItem.PerformClick();
 				Assert.True(Helpers.WaitUntil(() => peer.WebSocketServices["/"].Sessions.Count == 1));
+				// The reconnect thread does not keep the process alive after Exit.
+				Assert.True(GlobalStatic.clientwebSocketServerManager.autoConnect.IsBackground);
 				using (var client = new TestClient(port))
 				{
 					Assert.True(Helpers.WaitUntil(() => GlobalStatic.webSocketServerManager.clients.Count == 1));
