@@ -33,15 +33,24 @@ namespace WeightScale
         {
             try
             {
-                // Existing clients and the old server are closed before the IsRunning check.
+                // A running server is left as it is; otherwise leftover clients and the old
+                // server are closed first.
+                if (IsRunning)
+                {
+                    return;
+                }
+
                 try
                 {
-                    foreach (var client in clients.Keys.ToList())
+                    lock (clients)
                     {
-                        client.Close();
-                    }
+                        foreach (var client in clients.Keys.ToList())
+                        {
+                            client.Close();
+                        }
 
-                    clients.Clear();
+                        clients.Clear();
+                    }
 
                     if (server != null)
                     {
@@ -53,10 +62,6 @@ namespace WeightScale
                     //ignore
                 }
 
-                if (IsRunning)
-                {
-                    return;
-                }
                 FleckLog.Level = Fleck.LogLevel.Info;
                 // The second argument enables dual stack, so the server listens on IPv4 and IPv6
                 // on socketPort.
@@ -72,7 +77,10 @@ namespace WeightScale
                                 string clientId = socket.ConnectionInfo.Id.ToString();
                                 // Connections are added on open and removed on close, so only open
                                 // sockets get broadcasts.
-                                clients[socket] = clientId;
+                                lock (clients)
+                                {
+                                    clients[socket] = clientId;
+                                }
                                 OnClientConnected?.Invoke(clientId);
                             }
                             catch
@@ -86,7 +94,10 @@ namespace WeightScale
                             try
                             {
                                 string clientId = socket.ConnectionInfo.Id.ToString();
-                                clients.Remove(socket);
+                                lock (clients)
+                                {
+                                    clients.Remove(socket);
+                                }
                                 OnClientDisconnected?.Invoke(clientId);
                             }
                             catch
@@ -134,12 +145,15 @@ namespace WeightScale
                     return;
                 }
 
-                foreach (var client in clients.Keys.ToList())
+                lock (clients)
                 {
-                    client.Close();
-                }
+                    foreach (var client in clients.Keys.ToList())
+                    {
+                        client.Close();
+                    }
 
-                clients.Clear();
+                    clients.Clear();
+                }
 
                 server.Dispose();
                 IsRunning = false;
@@ -156,9 +170,15 @@ namespace WeightScale
         {
             try
             {
-                // The key list is copied first, so connects and disconnects during the send do not
-                // change what is being enumerated.
-                Parallel.ForEach(clients.Keys.ToList(),
+                // The key list is copied under the lock first, so connects and disconnects, which
+                // take the same lock on the server's threads, do not change what is being
+                // enumerated.
+                List<IWebSocketConnection> targets;
+                lock (clients)
+                {
+                    targets = clients.Keys.ToList();
+                }
+                Parallel.ForEach(targets,
                     (client) =>
                     {
                         // A failed send is ignored per client, so one broken connection never

@@ -30,6 +30,8 @@ namespace WeightScale.Tests
 			using (var second = new TestClient(port))
 			{
 				Assert.True(Helpers.WaitUntil(() => GlobalStatic.webSocketServerManager.clients.Count == 2));
+				// Starting a running server leaves it and its clients as they are.
+				GlobalStatic.webSocketServerManager.Start();
 				GlobalStatic.webSocketServerManager.SendToAll("+04.00kg");
 				Assert.Equal("+04.00kg", first.Next());
 				Assert.Equal("+04.00kg", second.Next());
