@@ -30,16 +30,17 @@ namespace WeightScale
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Close()
         {
-            // When the form exists, closing is marshalled to its thread with BeginInvoke;
+            // When the form's window exists, closing is marshalled to its thread with BeginInvoke;
             // loadthread is then null, so the Abort below throws and is ignored.
-            if (wait != null)
+            if (wait != null && wait.IsHandleCreated)
             {
                 wait.BeginInvoke(new MethodInvoker(wait.CloseWaitForm));
                 wait = null;
                 loadthread = null;
             }
 
-            // If Close runs before the thread has created the form, only the abort stops it.
+            // If Close runs before the thread has created the form or its window, only the abort
+            // stops it.
             try
             {
                 loadthread.Abort();

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -59,6 +60,15 @@ namespace WeightScale.Tests
 			Program.taskName = "LogonEntryTest2";
 			Program.EnableScheduledTask(false);
 			Assert.True(Program.CheckEnableScheduledTask());
+		}
+
+		[Fact]
+		public void RegisterDialogsWaitFormClosesBeforeItsWindowExists()
+		{
+			// The state between the wait thread's new WaitForm() and the window that ShowDialog makes.
+			var waitForm = new WaitFormFunc();
+			typeof(WaitFormFunc).GetField("wait", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(waitForm, new WaitForm());
+			waitForm.Close();
 		}
 
 		[Fact]
