@@ -265,9 +265,9 @@ namespace WeightScale
                     var prog = Process.GetProcessesByName(name);
                     foreach (var p in prog)
                     {
-                        // prog.Length does not change inside the loop, so with two or more matches
-                        // every one is killed, this process included.
-                        if (prog.Length > 1)
+                        // With two or more matches every other copy is killed, and this one goes
+                        // on.
+                        if (prog.Length > 1 && p.Id != Process.GetCurrentProcess().Id)
                         {
                             p.Kill();
                         }
@@ -397,7 +397,8 @@ namespace WeightScale
                     MessageBox.Show(ex.Message);
                     try
                     {
-                        Application.Exit();
+                        // Application.Run has not started yet, so Application.Exit would not end it.
+                        Environment.Exit(1);
                     }
                     catch
                     {
