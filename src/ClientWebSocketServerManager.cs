@@ -11,12 +11,9 @@ namespace WeightScale
     /// </summary>
     public class ClientWebSocketServerManager
     {
-        public WebSocket client1;
+        public WebSocket client;
         public System.Threading.Thread autoConnect;
 
-        // =========================
-        // AUTO CONNECT THREAD
-        // =========================
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void connect()
         {
@@ -35,10 +32,10 @@ namespace WeightScale
                         // The shared instance in GlobalStatic is read on every pass rather than
                         // this object, so a Start on any other instance would redirect this loop
                         // to that instance's socket.
-                        if (GlobalStatic.clientwebSocketServerManager.client1 != null &&
-                            GlobalStatic.clientwebSocketServerManager.client1.State == WebSocketState.Closed)
+                        if (GlobalStatic.clientwebSocketServerManager.client != null &&
+                            GlobalStatic.clientwebSocketServerManager.client.State == WebSocketState.Closed)
                         {
-                            GlobalStatic.clientwebSocketServerManager.client1.Open();
+                            GlobalStatic.clientwebSocketServerManager.client.Open();
                         }
                     }
                     catch { }
@@ -54,22 +51,16 @@ namespace WeightScale
             }
         }
 
-        // =========================
-        // START / CONNECT
-        // =========================
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Start()
         {
             try
             {
-                // ----------------------------
-                // Stop existing autoConnect thread safely
-                // ----------------------------
                 try
                 {
                     if (autoConnect != null)
                     {
-                        // The old polling thread must stop before client1 is replaced, otherwise
+                        // The old polling thread must stop before client is replaced, otherwise
                         // two threads would poll and reopen sockets.
                         autoConnect.Abort();
                     }
@@ -83,46 +74,34 @@ namespace WeightScale
                     // ignore other errors
                 }
 
-                // ----------------------------
-                // Unsubscribe event safely
-                // ----------------------------
                 try
                 {
                     // Detaching the handler before disposal stops a late message on the old socket
                     // from being forwarded a second time.
-                    if (client1 != null)
-                        client1.MessageReceived -= Rg_Offline_WebSoc_MessageReceived;
+                    if (client != null)
+                        client.MessageReceived -= Client_MessageReceived;
                 }
                 catch { }
 
-                // ----------------------------
-                // Close existing connection
-                // ----------------------------
                 try
                 {
-                    if (client1 != null && client1.State == WebSocketState.Open)
+                    if (client != null && client.State == WebSocketState.Open)
                     {
-                        client1.Close();
+                        client.Close();
                     }
                 }
                 catch { }
 
-                // ----------------------------
-                // Dispose
-                // ----------------------------
                 try
                 {
-                    if (client1 != null)
+                    if (client != null)
                     {
-                        client1.Dispose();
+                        client.Dispose();
                     }
                 }
                 catch { }
 
-                // ----------------------------
-                // Create new connection
-                // ----------------------------
-                client1 = new WebSocket(
+                client = new WebSocket(
                     "ws://localhost:" + GlobalStatic.clientsocketPort,
                     "",
                     null,
@@ -133,19 +112,16 @@ namespace WeightScale
 
                 // A freshly constructed socket should never be Open, so this check would only
                 // matter if the constructor connected.
-                if (client1.State == WebSocketState.Open)
+                if (client.State == WebSocketState.Open)
                 {
-                    client1.Close();
+                    client.Close();
                 }
 
                 // The handler is attached before Open so that no message arriving right after the
                 // connection is made gets lost.
-                client1.MessageReceived += Rg_Offline_WebSoc_MessageReceived;
-                client1.Open();
+                client.MessageReceived += Client_MessageReceived;
+                client.Open();
 
-                // ----------------------------
-                // Start new autoConnect thread safely
-                // ----------------------------
                 try
                 {
                     // A new thread is created each time because an aborted Thread cannot be
@@ -162,27 +138,24 @@ namespace WeightScale
             }
         }
 
-        // =========================
-        // RECEIVE MESSAGE
-        // =========================
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void Rg_Offline_WebSoc_MessageReceived(object sender, MessageReceivedEventArgs e)
+        private void Client_MessageReceived(object sender, MessageReceivedEventArgs e)
         {
             try
             {
-                string url = e.Message;
+                string message = e.Message;
 
                 // Blank or whitespace-only frames are dropped, so neither the stored reading nor
                 // the broadcast is ever empty.
-                if (string.IsNullOrWhiteSpace(url))
+                if (string.IsNullOrWhiteSpace(message))
                     return;
 
                 // The latest reading is kept even if the broadcast below fails.
-                GlobalStatic.readserialdata = url;
+                GlobalStatic.readserialdata = message;
 
                 try
                 {
-                    GlobalStatic.webSocketServerManager.SendToAll(url);
+                    GlobalStatic.webSocketServerManager.SendToAll(message);
                 }
                 catch { }
             }
@@ -192,17 +165,11 @@ namespace WeightScale
             }
         }
 
-        // =========================
-        // STOP / CLOSE
-        // =========================
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Stop()
         {
             try
             {
-                // ----------------------------
-                // Stop autoConnect thread safely
-                // ----------------------------
                 try
                 {
                     if (autoConnect != null)
@@ -219,45 +186,36 @@ namespace WeightScale
                     // ignore other errors
                 }
 
-                // ----------------------------
-                // Unsubscribe event safely
-                // ----------------------------
                 try
                 {
-                    if (client1 != null)
-                        client1.MessageReceived -= Rg_Offline_WebSoc_MessageReceived;
+                    if (client != null)
+                        client.MessageReceived -= Client_MessageReceived;
                 }
                 catch { }
 
-                // ----------------------------
-                // Close connection
-                // ----------------------------
                 try
                 {
-                    if (client1 != null && client1.State == WebSocketState.Open)
+                    if (client != null && client.State == WebSocketState.Open)
                     {
-                        client1.Close();
-                    }
-                }
-                catch { }
-
-                // ----------------------------
-                // Dispose
-                // ----------------------------
-                try
-                {
-                    if (client1 != null)
-                    {
-                        client1.Dispose();
+                        client.Close();
                     }
                 }
                 catch { }
 
                 try
                 {
-                    // Clearing client1 makes the reconnect checks and a later Start treat the
+                    if (client != null)
+                    {
+                        client.Dispose();
+                    }
+                }
+                catch { }
+
+                try
+                {
+                    // Clearing client makes the reconnect checks and a later Start treat the
                     // socket as absent.
-                    client1 = null;
+                    client = null;
                 }
                 catch { }
             }

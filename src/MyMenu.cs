@@ -551,7 +551,7 @@ namespace WeightScale
 		}
 
 		/// <summary>
-		/// The client counts as running only when client1.State is Open. Connecting, Closing,
+		/// The client counts as running only when client.State is Open. Connecting, Closing,
 		/// Closed and None all re-enable Start.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -567,9 +567,9 @@ namespace WeightScale
 			}
 			try
 			{
-				if ((object)GlobalStatic.clientwebSocketServerManager.client1 != null)
+				if ((object)GlobalStatic.clientwebSocketServerManager.client != null)
 				{
-					if (GlobalStatic.clientwebSocketServerManager.client1.State == WebSocketState.Open)
+					if (GlobalStatic.clientwebSocketServerManager.client.State == WebSocketState.Open)
 					{
 						clientsocketStartMenuItem.Enabled = false;
 						clientsocketStopMenuItem.Enabled = true;
@@ -687,7 +687,7 @@ namespace WeightScale
 		}
 
 		/// <summary>
-		/// Stops the client connection, then sets the buttons from client1.State. Only Open keeps
+		/// Stops the client connection, then sets the buttons from client.State. Only Open keeps
 		/// Stop enabled.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -703,9 +703,9 @@ namespace WeightScale
 			}
 			try
 			{
-				if ((object)GlobalStatic.clientwebSocketServerManager.client1 != null)
+				if ((object)GlobalStatic.clientwebSocketServerManager.client != null)
 				{
-					if (GlobalStatic.clientwebSocketServerManager.client1.State == WebSocketState.Open)
+					if (GlobalStatic.clientwebSocketServerManager.client.State == WebSocketState.Open)
 					{
 						clientsocketStartMenuItem.Enabled = false;
 						clientsocketStopMenuItem.Enabled = true;
@@ -1009,9 +1009,9 @@ namespace WeightScale
 				}
 				try
 				{
-					if ((object)GlobalStatic.clientwebSocketServerManager.client1 != null)
+					if ((object)GlobalStatic.clientwebSocketServerManager.client != null)
 					{
-						if (GlobalStatic.clientwebSocketServerManager.client1.State == WebSocketState.Open)
+						if (GlobalStatic.clientwebSocketServerManager.client.State == WebSocketState.Open)
 						{
 							clientsocketStartMenuItem.Enabled = false;
 							clientsocketStopMenuItem.Enabled = true;
@@ -1041,29 +1041,29 @@ namespace WeightScale
 				{
 					clientsocketAutoStartMenuItem.Checked = false;
 				}
-				// Maps client1.State to a status caption. None and any unlisted state share the
-				// same caption. A null client1 leaves the previous text in place.
+				// Maps client.State to a status caption. None and any unlisted state share the
+				// same caption. A null client leaves the previous text in place.
 				try
 				{
-					if ((object)GlobalStatic.clientwebSocketServerManager.client1 != null)
+					if ((object)GlobalStatic.clientwebSocketServerManager.client != null)
 					{
-						if (GlobalStatic.clientwebSocketServerManager.client1.State == WebSocketState.Open)
+						if (GlobalStatic.clientwebSocketServerManager.client.State == WebSocketState.Open)
 						{
 							clientsocketStatusMenuItem.Text = "客户端WebSocket已经连接";
 						}
-						else if (GlobalStatic.clientwebSocketServerManager.client1.State == WebSocketState.None)
+						else if (GlobalStatic.clientwebSocketServerManager.client.State == WebSocketState.None)
 						{
 							clientsocketStatusMenuItem.Text = "客户端WebSocket未知错误";
 						}
-						else if (GlobalStatic.clientwebSocketServerManager.client1.State == WebSocketState.Connecting)
+						else if (GlobalStatic.clientwebSocketServerManager.client.State == WebSocketState.Connecting)
 						{
 							clientsocketStatusMenuItem.Text = "客户端WebSocket已经在连接";
 						}
-						else if (GlobalStatic.clientwebSocketServerManager.client1.State == WebSocketState.Closing)
+						else if (GlobalStatic.clientwebSocketServerManager.client.State == WebSocketState.Closing)
 						{
 							clientsocketStatusMenuItem.Text = "客户端WebSocket连接正在关闭";
 						}
-						else if (GlobalStatic.clientwebSocketServerManager.client1.State == WebSocketState.Closed)
+						else if (GlobalStatic.clientwebSocketServerManager.client.State == WebSocketState.Closed)
 						{
 							clientsocketStatusMenuItem.Text = "客户端WebSocket已经关闭";
 						}
@@ -1281,9 +1281,9 @@ namespace WeightScale
 			}
 			try
 			{
-				if ((object)GlobalStatic.clientwebSocketServerManager.client1 != null)
+				if ((object)GlobalStatic.clientwebSocketServerManager.client != null)
 				{
-					if (GlobalStatic.clientwebSocketServerManager.client1.State == WebSocketState.Open)
+					if (GlobalStatic.clientwebSocketServerManager.client.State == WebSocketState.Open)
 					{
 						clientsocketStartMenuItem.Enabled = false;
 						clientsocketStopMenuItem.Enabled = true;
@@ -1321,25 +1321,25 @@ namespace WeightScale
 			}
 			try
 			{
-				if ((object)GlobalStatic.clientwebSocketServerManager.client1 != null)
+				if ((object)GlobalStatic.clientwebSocketServerManager.client != null)
 				{
-					if (GlobalStatic.clientwebSocketServerManager.client1.State == WebSocketState.Open)
+					if (GlobalStatic.clientwebSocketServerManager.client.State == WebSocketState.Open)
 					{
 						clientsocketStatusMenuItem.Text = "客户端WebSocket已经连接";
 					}
-					else if (GlobalStatic.clientwebSocketServerManager.client1.State == WebSocketState.None)
+					else if (GlobalStatic.clientwebSocketServerManager.client.State == WebSocketState.None)
 					{
 						clientsocketStatusMenuItem.Text = "客户端WebSocket未知错误";
 					}
-					else if (GlobalStatic.clientwebSocketServerManager.client1.State == WebSocketState.Connecting)
+					else if (GlobalStatic.clientwebSocketServerManager.client.State == WebSocketState.Connecting)
 					{
 						clientsocketStatusMenuItem.Text = "客户端WebSocket已经在连接";
 					}
-					else if (GlobalStatic.clientwebSocketServerManager.client1.State == WebSocketState.Closing)
+					else if (GlobalStatic.clientwebSocketServerManager.client.State == WebSocketState.Closing)
 					{
 						clientsocketStatusMenuItem.Text = "客户端WebSocket连接正在关闭";
 					}
-					else if (GlobalStatic.clientwebSocketServerManager.client1.State == WebSocketState.Closed)
+					else if (GlobalStatic.clientwebSocketServerManager.client.State == WebSocketState.Closed)
 					{
 						clientsocketStatusMenuItem.Text = "客户端WebSocket已经关闭";
 					}
@@ -1394,7 +1394,7 @@ namespace WeightScale
 			clientsocketStartMenuItem = new MenuItem("启动");
 			clientsocketStopMenuItem = new MenuItem("停止");
 			// Placeholder text. Set and Set1 replace it with the client connection state, but only
-			// while client1 is not null.
+			// while client is not null.
 			clientsocketStatusMenuItem = new MenuItem("状态");
 			serialListenerPortMenuItem = new MenuItem("串口端口：COM" + GlobalStatic.comPort);
 			serialBaudrateMenuItem = new MenuItem("波特率：" + GlobalStatic.baudrate);
