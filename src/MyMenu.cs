@@ -10,8 +10,8 @@ namespace WeightScale
 {
 	/// <summary>
 	/// Static holder for the tray icon and its context menu. Every menu item is created once in the
-	/// static constructor and shared by Set, Set1 and the click handlers, so the same instances are
-	/// what both the menu and the handlers see.
+	/// static constructor and shared by Set, RefreshItems and the click handlers, so the same
+	/// instances are what both the menu and the handlers see.
 	/// </summary>
 	public class MyMenu
 	{
@@ -99,16 +99,16 @@ namespace WeightScale
 					Icon = icon,
 					Visible = true
 				};
-				// Removing before adding keeps a second call from attaching TrayIcon_MouseClick
+				// Removing before adding keeps a second call from attaching TrayIcon_MouseDown
 				// twice. Removing a handler that was never attached does nothing.
 				try
 				{
-					trayIcon.MouseDown -= TrayIcon_MouseClick;
+					trayIcon.MouseDown -= TrayIcon_MouseDown;
 				}
 				catch
 				{
 				}
-				trayIcon.MouseDown += TrayIcon_MouseClick;
+				trayIcon.MouseDown += TrayIcon_MouseDown;
 			}
 			catch (Exception ex)
 			{
@@ -121,7 +121,7 @@ namespace WeightScale
 		/// a right press refreshes item states before the context menu appears.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private static void TrayIcon_MouseClick(object sender, MouseEventArgs e)
+		private static void TrayIcon_MouseDown(object sender, MouseEventArgs e)
 		{
 			try
 			{
@@ -142,10 +142,9 @@ namespace WeightScale
 				}
 				else if (e.Button == MouseButtons.Right)
 				{
-					// Only the states are refreshed here. Set1 does not rebuild the menu or rewire
-					// handlers.
-					Set1();
-					NotifyIcon notifyIcon = (NotifyIcon)sender;
+					// Only the states are refreshed here. RefreshItems does not rebuild the menu or
+					// rewire handlers.
+					RefreshItems();
 				}
 			}
 			catch (Exception)
@@ -379,9 +378,7 @@ namespace WeightScale
 			}
 			try
 			{
-				// The cast to object makes this a plain reference check, with no overloaded
-				// equality operator involved.
-				if ((object)MySerialCore.comSerial != null)
+				if (MySerialCore.comSerial != null)
 				{
 					if (MySerialCore.comSerial.IsOpen)
 					{
@@ -425,7 +422,7 @@ namespace WeightScale
 			}
 			try
 			{
-				if ((object)MySerialCore.comSerial != null)
+				if (MySerialCore.comSerial != null)
 				{
 					if (MySerialCore.comSerial.IsOpen)
 					{
@@ -496,7 +493,7 @@ namespace WeightScale
 			}
 			try
 			{
-				if ((object)GlobalStatic.webSocketServerManager.server != null)
+				if (GlobalStatic.webSocketServerManager.server != null)
 				{
 					if (GlobalStatic.webSocketServerManager.IsRunning)
 					{
@@ -567,7 +564,7 @@ namespace WeightScale
 			}
 			try
 			{
-				if ((object)GlobalStatic.clientwebSocketServerManager.client != null)
+				if (GlobalStatic.clientwebSocketServerManager.client != null)
 				{
 					if (GlobalStatic.clientwebSocketServerManager.client.State == WebSocketState.Open)
 					{
@@ -619,8 +616,8 @@ namespace WeightScale
 		}
 
 		/// <summary>
-		/// Shows the register dialog, recreating it when it is null or disposed. Set and Set1 read
-		/// registration state from this same FirstDialog instance.
+		/// Shows the register dialog, recreating it when it is null or disposed. Set and RefreshItems
+		/// read registration state from this same FirstDialog instance.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void RegisterMenuItem_Click(object sender, EventArgs e)
@@ -659,7 +656,7 @@ namespace WeightScale
 			}
 			try
 			{
-				if ((object)GlobalStatic.webSocketServerManager.server != null)
+				if (GlobalStatic.webSocketServerManager.server != null)
 				{
 					if (GlobalStatic.webSocketServerManager.IsRunning)
 					{
@@ -703,7 +700,7 @@ namespace WeightScale
 			}
 			try
 			{
-				if ((object)GlobalStatic.clientwebSocketServerManager.client != null)
+				if (GlobalStatic.clientwebSocketServerManager.client != null)
 				{
 					if (GlobalStatic.clientwebSocketServerManager.client.State == WebSocketState.Open)
 					{
@@ -905,7 +902,7 @@ namespace WeightScale
 				// and Stop disabled.
 				try
 				{
-					if ((object)MySerialCore.comSerial != null)
+					if (MySerialCore.comSerial != null)
 					{
 						if (MySerialCore.comSerial.IsOpen)
 						{
@@ -929,9 +926,8 @@ namespace WeightScale
 					serialStartMenuItem.Enabled = true;
 					serialStopMenuItem.Enabled = false;
 				}
-				// The check mark is set only when the flag's text, trimmed and lowercased, equals
-				// "true". Any other text leaves it unchecked.
-				if (GlobalStatic.serialAutoStart.ToString().Trim().ToLower() == "true")
+				// The check mark follows the flag.
+				if (GlobalStatic.serialAutoStart)
 				{
 					serialAutoStartMenuItem.Checked = true;
 				}
@@ -965,7 +961,7 @@ namespace WeightScale
 					startMenuItem.Enabled = true;
 					stopMenuItem.Enabled = false;
 				}
-				if (GlobalStatic.autoStart.ToString().Trim().ToLower() == "true")
+				if (GlobalStatic.autoStart)
 				{
 					autoStartMenuItem.Checked = true;
 				}
@@ -975,7 +971,7 @@ namespace WeightScale
 				}
 				try
 				{
-					if ((object)GlobalStatic.webSocketServerManager.server != null)
+					if (GlobalStatic.webSocketServerManager.server != null)
 					{
 						if (GlobalStatic.webSocketServerManager.IsRunning)
 						{
@@ -999,7 +995,7 @@ namespace WeightScale
 					socketStartMenuItem.Enabled = true;
 					socketStopMenuItem.Enabled = false;
 				}
-				if (GlobalStatic.socketAutoStart.ToString().Trim().ToLower() == "true")
+				if (GlobalStatic.socketAutoStart)
 				{
 					socketAutoStartMenuItem.Checked = true;
 				}
@@ -1009,7 +1005,7 @@ namespace WeightScale
 				}
 				try
 				{
-					if ((object)GlobalStatic.clientwebSocketServerManager.client != null)
+					if (GlobalStatic.clientwebSocketServerManager.client != null)
 					{
 						if (GlobalStatic.clientwebSocketServerManager.client.State == WebSocketState.Open)
 						{
@@ -1033,7 +1029,7 @@ namespace WeightScale
 					clientsocketStartMenuItem.Enabled = true;
 					clientsocketStopMenuItem.Enabled = false;
 				}
-				if (GlobalStatic.clientsocketAutoStart.ToString().Trim().ToLower() == "true")
+				if (GlobalStatic.clientsocketAutoStart)
 				{
 					clientsocketAutoStartMenuItem.Checked = true;
 				}
@@ -1045,7 +1041,7 @@ namespace WeightScale
 				// same caption. A null client leaves the previous text in place.
 				try
 				{
-					if ((object)GlobalStatic.clientwebSocketServerManager.client != null)
+					if (GlobalStatic.clientwebSocketServerManager.client != null)
 					{
 						if (GlobalStatic.clientwebSocketServerManager.client.State == WebSocketState.Open)
 						{
@@ -1080,9 +1076,9 @@ namespace WeightScale
 				// display values but cannot be clicked.
 				listenerPortMenuItem.Text = GlobalStatic.port.ToString();
 				listenerPortMenuItem.Enabled = false;
-				socketListenerPortMenuItem.Text = GlobalStatic.socketPort.ToString();
+				socketListenerPortMenuItem.Text = GlobalStatic.socketPort;
 				socketListenerPortMenuItem.Enabled = false;
-				clientsocketListenerPortMenuItem.Text = GlobalStatic.clientsocketPort.ToString();
+				clientsocketListenerPortMenuItem.Text = GlobalStatic.clientsocketPort;
 				clientsocketListenerPortMenuItem.Enabled = false;
 				serialListenerPortMenuItem.Text = "串口端口：COM" + GlobalStatic.comPort;
 				serialListenerPortMenuItem.Enabled = false;
@@ -1145,13 +1141,13 @@ namespace WeightScale
 		/// display.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static void Set1()
+		public static void RefreshItems()
 		{
 			try
 			{
 				try
 				{
-					if ((object)MySerialCore.comSerial != null)
+					if (MySerialCore.comSerial != null)
 					{
 						if (MySerialCore.comSerial.IsOpen)
 						{
@@ -1175,7 +1171,7 @@ namespace WeightScale
 					serialStartMenuItem.Enabled = true;
 					serialStopMenuItem.Enabled = false;
 				}
-				if (GlobalStatic.serialAutoStart.ToString().Trim().ToLower() == "true")
+				if (GlobalStatic.serialAutoStart)
 				{
 					serialAutoStartMenuItem.Checked = true;
 				}
@@ -1209,7 +1205,7 @@ namespace WeightScale
 					startMenuItem.Enabled = true;
 					stopMenuItem.Enabled = false;
 				}
-				if (GlobalStatic.autoStart.ToString().Trim().ToLower() == "true")
+				if (GlobalStatic.autoStart)
 				{
 					autoStartMenuItem.Checked = true;
 				}
@@ -1241,7 +1237,7 @@ namespace WeightScale
 			}
 			try
 			{
-				if ((object)GlobalStatic.webSocketServerManager.server != null)
+				if (GlobalStatic.webSocketServerManager.server != null)
 				{
 					if (GlobalStatic.webSocketServerManager.IsRunning)
 					{
@@ -1267,7 +1263,7 @@ namespace WeightScale
 			}
 			try
 			{
-				if (GlobalStatic.socketAutoStart.ToString().Trim().ToLower() == "true")
+				if (GlobalStatic.socketAutoStart)
 				{
 					socketAutoStartMenuItem.Checked = true;
 				}
@@ -1281,7 +1277,7 @@ namespace WeightScale
 			}
 			try
 			{
-				if ((object)GlobalStatic.clientwebSocketServerManager.client != null)
+				if (GlobalStatic.clientwebSocketServerManager.client != null)
 				{
 					if (GlobalStatic.clientwebSocketServerManager.client.State == WebSocketState.Open)
 					{
@@ -1307,7 +1303,7 @@ namespace WeightScale
 			}
 			try
 			{
-				if (GlobalStatic.clientsocketAutoStart.ToString().Trim().ToLower() == "true")
+				if (GlobalStatic.clientsocketAutoStart)
 				{
 					clientsocketAutoStartMenuItem.Checked = true;
 				}
@@ -1321,7 +1317,7 @@ namespace WeightScale
 			}
 			try
 			{
-				if ((object)GlobalStatic.clientwebSocketServerManager.client != null)
+				if (GlobalStatic.clientwebSocketServerManager.client != null)
 				{
 					if (GlobalStatic.clientwebSocketServerManager.client.State == WebSocketState.Open)
 					{
@@ -1385,16 +1381,16 @@ namespace WeightScale
 			autoStartMenuItem = new MenuItem("自动启动");
 			startMenuItem = new MenuItem("启动");
 			stopMenuItem = new MenuItem("停止");
-			socketListenerPortMenuItem = new MenuItem(GlobalStatic.socketPort.ToString());
+			socketListenerPortMenuItem = new MenuItem(GlobalStatic.socketPort);
 			socketAutoStartMenuItem = new MenuItem("自动启动");
 			socketStartMenuItem = new MenuItem("启动");
 			socketStopMenuItem = new MenuItem("停止");
-			clientsocketListenerPortMenuItem = new MenuItem(GlobalStatic.clientsocketPort.ToString());
+			clientsocketListenerPortMenuItem = new MenuItem(GlobalStatic.clientsocketPort);
 			clientsocketAutoStartMenuItem = new MenuItem("自动启动");
 			clientsocketStartMenuItem = new MenuItem("启动");
 			clientsocketStopMenuItem = new MenuItem("停止");
-			// Placeholder text. Set and Set1 replace it with the client connection state, but only
-			// while client is not null.
+			// Placeholder text. Set and RefreshItems replace it with the client connection state, but
+			// only while client is not null.
 			clientsocketStatusMenuItem = new MenuItem("状态");
 			serialListenerPortMenuItem = new MenuItem("串口端口：COM" + GlobalStatic.comPort);
 			serialBaudrateMenuItem = new MenuItem("波特率：" + GlobalStatic.baudrate);

@@ -30,14 +30,14 @@ namespace WeightScale.Tests
 				// The mark is taken from the flag when the menu is built and before each menu shows.
 				MyMenu.Set();
 				Assert.True(items[i].Checked);
-				MyMenu.Set1();
+				MyMenu.RefreshItems();
 				Assert.True(items[i].Checked);
 				GlobalStatic.ReadParam();
 				Assert.True(flags[i]());
 
 				items[i].PerformClick();
 				Assert.Equal("false", File.ReadAllText(Helpers.SettingFile(files[i])));
-				MyMenu.Set1();
+				MyMenu.RefreshItems();
 				Assert.False(items[i].Checked);
 				GlobalStatic.ReadParam();
 				Assert.False(flags[i]());
