@@ -2,8 +2,6 @@ using System;
 using System.Net;
 using System.Text;
 using System.Threading;
-using System.Net.WebSockets;
-using RJCP.IO.Ports;
 using System.Runtime.CompilerServices;
 
 namespace WeightScale {
@@ -32,7 +30,7 @@ namespace WeightScale {
                 _listener = new HttpListener();
                 prefixes[0] = "http://localhost:" + GlobalStatic.port + "/";
                 for (int i = 0; i < prefixes.Length; i++) {
-                    _listener.Prefixes.Add(prefixes[0].ToString().Trim());
+                    _listener.Prefixes.Add(prefixes[i].Trim());
                 }
 
                 _listener.Start();
@@ -76,8 +74,7 @@ namespace WeightScale {
 
                                 string fullpath = ctx.Request.Url.ToString();
 
-                                string relpath = "";
-                                relpath = new Uri(fullpath).
+                                string relpath = new Uri(fullpath).
                                                        AbsolutePath.
                                                        TrimStart(new Char[] { '/' });
 
@@ -94,11 +91,11 @@ namespace WeightScale {
                                     ctx.Response.Headers.Add("Access-Control-Allow-Headers", "Accept, Content-Type");
 
                                     ctx.Response.OutputStream.Write(nobuffer, 0, nobuffer.Length);
-                                    System.Threading.Thread.Sleep(100);
+                                    Thread.Sleep(100);
                                     ctx.Response.OutputStream.Close();
                                     return;
                                 }
-                                if (relpath.ToLower().Trim() == "welcome".ToLower().Trim()) { //Return Welcome message
+                                if (relpath.ToLower().Trim() == "welcome") { //Return Welcome message
 
                                     responseString = "welcome to weightscale httplistener";
                                     byte[] buffer3 = Encoding.UTF8.GetBytes(responseString);
@@ -110,7 +107,7 @@ namespace WeightScale {
                                     ctx.Response.Headers.Add("Access-Control-Allow-Methods", "GET, POST, OPTIONS");
                                     ctx.Response.Headers.Add("Access-Control-Allow-Headers", "Accept, Content-Type");
                                     ctx.Response.OutputStream.Write(buffer3, 0, buffer3.Length);
-                                    System.Threading.Thread.Sleep(100);
+                                    Thread.Sleep(100);
 
                                     ctx.Response.OutputStream.Close();
                                     return;
@@ -118,16 +115,12 @@ namespace WeightScale {
 
                                 }
 
-                                if (relpath.ToLower().Trim() == "getlastvalue".ToLower().Trim()) {// get latest stable weight data
+                                if (relpath.ToLower().Trim() == "getlastvalue") {// get latest stable weight data
 
 
-                                    string Numbers = "";
                                     if (!string.IsNullOrWhiteSpace(GlobalStatic.readserialdata)) {
-                                        Numbers = string.Copy(GlobalStatic.readserialdata);
-                                        Numbers = MyHttpListener.GetLastPart(Numbers, GlobalStatic.separatorUnescape);
+                                        responseString = GetLastPart(GlobalStatic.readserialdata, GlobalStatic.separatorUnescape);
                                     }
-
-                                    responseString = Numbers;
 
                                     byte[] buffer2 = Encoding.UTF8.GetBytes(responseString);
                                     ctx.Response.ContentLength64 = buffer2.Length;
@@ -136,7 +129,7 @@ namespace WeightScale {
                                     ctx.Response.Headers.Add("Access-Control-Allow-Methods", "GET, POST, OPTIONS");
                                     ctx.Response.Headers.Add("Access-Control-Allow-Headers", "Accept, Content-Type");
                                     ctx.Response.OutputStream.Write(buffer2, 0, buffer2.Length);
-                                    System.Threading.Thread.Sleep(100);
+                                    Thread.Sleep(100);
 
                                     ctx.Response.OutputStream.Close();
 
@@ -144,7 +137,7 @@ namespace WeightScale {
 
                                 }
 
-                                if (relpath.ToLower().Trim() == "getrealtime".ToLower().Trim()) {// get real time weight data
+                                if (relpath.ToLower().Trim() == "getrealtime") {// get real time weight data
 
                                     responseString = GlobalStatic.readserialdata;
                                     byte[] buffer3 = Encoding.UTF8.GetBytes(responseString);
@@ -156,7 +149,7 @@ namespace WeightScale {
                                     ctx.Response.Headers.Add("Access-Control-Allow-Methods", "GET, POST, OPTIONS");
                                     ctx.Response.Headers.Add("Access-Control-Allow-Headers", "Accept, Content-Type");
                                     ctx.Response.OutputStream.Write(buffer3, 0, buffer3.Length);
-                                    System.Threading.Thread.Sleep(100);
+                                    Thread.Sleep(100);
 
                                     ctx.Response.OutputStream.Close();
                                     return;
@@ -174,7 +167,7 @@ namespace WeightScale {
                                 ctx.Response.Headers.Add("Access-Control-Allow-Methods", "GET, POST, OPTIONS");
                                 ctx.Response.Headers.Add("Access-Control-Allow-Headers", "Accept, Content-Type");
                                 ctx.Response.OutputStream.Write(buffer, 0, buffer.Length);
-                                System.Threading.Thread.Sleep(100);
+                                Thread.Sleep(100);
                                 ctx.Response.OutputStream.Close();
 
                                 return;
@@ -193,7 +186,7 @@ namespace WeightScale {
                                         ctx.Response.ContentType = "text/html";
                                         // You must close the output stream.
                                         ctx.Response.OutputStream.Write(buffer, 0, buffer.Length);
-                                        System.Threading.Thread.Sleep(100);
+                                        Thread.Sleep(100);
                                         ctx.Response.OutputStream.Close();
                                     }
                                 }
