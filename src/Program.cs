@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO.Ports;
 using System.Linq;
 using System.Windows.Forms;
 using System.Runtime.CompilerServices;
@@ -14,7 +13,7 @@ namespace WeightScale
         /// Every scheduler method finds the logon entry by this name in the root folder, so
         /// changing it leaves older entries behind.
         /// </summary>
-        public static string taskName = "Task" + "Scheduler";
+        public static string taskName = "TaskScheduler";
         /// <summary>
         /// The autostart entry runs this fixed file name in the startup folder, whatever the
         /// running executable is called.
@@ -72,7 +71,7 @@ namespace WeightScale
             {
                 if (showError)
                 {
-                    MessageBox.Show(ex.StackTrace.ToString());
+                    MessageBox.Show(ex.StackTrace);
                 }
             }
         }
@@ -100,7 +99,7 @@ namespace WeightScale
             {
                 if (showError)
                 {
-                    MessageBox.Show(ex.StackTrace.ToString());
+                    MessageBox.Show(ex.StackTrace);
                 }
             }
         }
@@ -115,18 +114,13 @@ namespace WeightScale
                     var task = ts.GetTask(taskName);
                     if (task != null)
                     {
-                        if (!task.Definition.Settings.Enabled)
-                        {
-                            return false;
-                        }
-
-                        return true;
+                        return task.Definition.Settings.Enabled;
                     }
 
                     return false;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -142,7 +136,7 @@ namespace WeightScale
                     var task = ts.GetTask(taskName);
                     if (task != null)
                     {
-                        if (task.Definition.Settings.Enabled == false)
+                        if (!task.Definition.Settings.Enabled)
                         {
                             task.Definition.Settings.Enabled = true;
                             task.RegisterChanges();
@@ -159,7 +153,7 @@ namespace WeightScale
             {
                 if (showError)
                 {
-                    MessageBox.Show(ex.StackTrace.ToString());
+                    MessageBox.Show(ex.StackTrace);
                 }
             }
         }
@@ -192,7 +186,6 @@ namespace WeightScale
                         td.Settings.StopIfGoingOnBatteries = false;
                         td.Settings.DisallowStartOnRemoteAppSession = false;
                         td.Settings.DisallowStartIfOnBatteries = false;
-                        td.Settings.StopIfGoingOnBatteries = false;
                         // Zero removes the execution time limit, so the scheduler never stops the
                         // tray application.
                         td.Settings.ExecutionTimeLimit = TimeSpan.Zero;
@@ -205,7 +198,7 @@ namespace WeightScale
             {
                 if (showError)
                 {
-                    MessageBox.Show(ex.StackTrace.ToString());
+                    MessageBox.Show(ex.StackTrace);
                 }
             }
         }
@@ -236,7 +229,6 @@ namespace WeightScale
                         td.Settings.StopIfGoingOnBatteries = false;
                         td.Settings.DisallowStartOnRemoteAppSession = false;
                         td.Settings.DisallowStartIfOnBatteries = false;
-                        td.Settings.StopIfGoingOnBatteries = false;
                         td.Settings.ExecutionTimeLimit = TimeSpan.Zero;
                         td.Settings.Enabled = false;
                         ts.RootFolder.RegisterTaskDefinition(taskName, td);
@@ -247,7 +239,7 @@ namespace WeightScale
             {
                 if (showError)
                 {
-                    MessageBox.Show(ex.StackTrace.ToString());
+                    MessageBox.Show(ex.StackTrace);
                 }
             }
         }
@@ -284,7 +276,7 @@ namespace WeightScale
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 //ignore
             }
