@@ -3,11 +3,10 @@ using System.IO.Ports;
 using System.Windows.Forms;
 using RJCP.IO.Ports;
 using System.IO;
-using System.Media;
 using System.Threading;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
-using System.Management; // Tambahkan ini untuk WMI
+using System.Management;
 
 namespace WeightScale
 {
@@ -133,7 +132,7 @@ namespace WeightScale
 
             try
             {
-                string content = File.ReadAllText(System.Windows.Forms.Application.StartupPath + "\\" + "autostart.config");
+                string content = File.ReadAllText(Application.StartupPath + "\\" + "autostart.config");
                 if (content.ToLower() == "true")
                 {
                     autoStart = true;
@@ -186,7 +185,7 @@ namespace WeightScale
 
             try
             {
-                string content = File.ReadAllText(System.Windows.Forms.Application.StartupPath + "\\" + "port.config");
+                string content = File.ReadAllText(Application.StartupPath + "\\" + "port.config");
                 if (!string.IsNullOrWhiteSpace(content))
                 {
                     // Convert.ToInt32 tolerates surrounding whitespace, but non-numeric or
@@ -205,7 +204,7 @@ namespace WeightScale
 
             try
             {
-                string content = File.ReadAllText(System.Windows.Forms.Application.StartupPath + "\\" + "baudrate.config");
+                string content = File.ReadAllText(Application.StartupPath + "\\" + "baudrate.config");
                 if (!string.IsNullOrWhiteSpace(content))
                 {
                     baudrate = Convert.ToInt32(content);
@@ -222,7 +221,7 @@ namespace WeightScale
 
             try
             {
-                string content = File.ReadAllText(System.Windows.Forms.Application.StartupPath + "\\" + "databits.config");
+                string content = File.ReadAllText(Application.StartupPath + "\\" + "databits.config");
                 if (!string.IsNullOrWhiteSpace(content))
                 {
                     dataBits = Convert.ToInt32(content);
@@ -242,7 +241,7 @@ namespace WeightScale
             // keeps its previous value.
             try
             {
-                separator = File.ReadAllText(System.Windows.Forms.Application.StartupPath + "\\" + "separator.config");
+                separator = File.ReadAllText(Application.StartupPath + "\\" + "separator.config");
                 separatorUnescape = Regex.Unescape(separator);
             }
             catch
@@ -252,7 +251,7 @@ namespace WeightScale
 
             try
             {
-                string content = File.ReadAllText(System.Windows.Forms.Application.StartupPath + "\\" + "parity.config");
+                string content = File.ReadAllText(Application.StartupPath + "\\" + "parity.config");
                 if (!string.IsNullOrWhiteSpace(content))
                 {
                     // Case is ignored, but surrounding whitespace or a trailing newline makes the
@@ -295,7 +294,7 @@ namespace WeightScale
 
             try
             {
-                string content = File.ReadAllText(System.Windows.Forms.Application.StartupPath + "\\" + "stopbits.config");
+                string content = File.ReadAllText(Application.StartupPath + "\\" + "stopbits.config");
                 if (!string.IsNullOrWhiteSpace(content))
                 {
                     // Both full names and single letters are accepted here, and the letters follow
@@ -334,11 +333,11 @@ namespace WeightScale
             // and a match overwrites ComPort.config.
             try
             {
-                string vidPath = System.Windows.Forms.Application.StartupPath + "\\" + "vid.config";
+                string vidPath = Application.StartupPath + "\\" + "vid.config";
                 string content = File.Exists(vidPath) ? File.ReadAllText(vidPath) : "";
                 if (string.IsNullOrWhiteSpace(content))
                 {
-                    content = File.ReadAllText(System.Windows.Forms.Application.StartupPath + "\\" + "ComPort.config");
+                    content = File.ReadAllText(Application.StartupPath + "\\" + "ComPort.config");
                     comPort = content;
                 }
                 else
@@ -349,15 +348,10 @@ namespace WeightScale
                     foreach (string port in ports)
                     {
                         string vendorId = GetVendorId(port);
-                        Dictionary<string, string> vids = new Dictionary<string, string>
-                        {
-                            { content,""}
-                        };
-                        // The lookup is an exact key match against the upper-cased DeviceID. A
-                        // vid.config value only matches if it equals that whole DeviceID in upper
+                        // A vid.config value only matches if it equals the whole DeviceID in upper
                         // case, with no extra whitespace or newline. Otherwise comPort stays
                         // unchanged.
-                        if (vendorId != null && vids.ContainsKey(vendorId.ToUpper()))
+                        if (vendorId != null && vendorId.ToUpper() == content)
                         {
                             serialPortName = port;
                             break;
@@ -368,7 +362,7 @@ namespace WeightScale
                     if (!string.IsNullOrWhiteSpace(serialPortName))
                     {
                         comPort = serialPortName;
-                        File.WriteAllText(System.Windows.Forms.Application.StartupPath + "\\" + "ComPort.config", comPort);
+                        File.WriteAllText(Application.StartupPath + "\\" + "ComPort.config", comPort);
                     }
                 }
             }
