@@ -3,7 +3,6 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Linq;
 using System.Net;
-using System.Security.Cryptography;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Generators;
@@ -28,7 +27,7 @@ namespace WeightScale
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GeneratePfx(string pfxPath, string password)
         {
-            // 1. Collect all IPv4 addresses of this machine
+            // Collect all IPv4 addresses of this machine
             var ipList = Dns.GetHostAddresses(Dns.GetHostName())
                                   .Where(ip => ip.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                                   .Select(ip => ip.ToString())
@@ -37,15 +36,15 @@ namespace WeightScale
             // Add loopback fallback
             ipList.Add("127.0.0.1");
 
-            // 2. Random generator
+            // Random generator
             var random = new SecureRandom(new CryptoApiRandomGenerator());
 
-            // 3. Generate RSA key pair (2048-bit)
+            // Generate RSA key pair (2048-bit)
             var keyGen = new RsaKeyPairGenerator();
             keyGen.Init(new KeyGenerationParameters(random, 2048));
             var keyPair = keyGen.GenerateKeyPair();
 
-            // 4. Build self-signed cert
+            // Build self-signed cert
             var certGen = new X509V3CertificateGenerator();
             var cn = new X509Name("CN=PowerScaleBridge"); // Subject / Issuer
 
@@ -61,7 +60,7 @@ namespace WeightScale
             certGen.SetNotAfter(DateTime.UtcNow.AddYears(2));
             certGen.SetPublicKey(keyPair.Public);
 
-            // 5. Add SAN extension → IP addresses + DNS localhost
+            // Add SAN extension → IP addresses + DNS localhost
             var sanList = ipList.Select(ip => new GeneralName(GeneralName.IPAddress, ip)).ToList();
             // Browsers match by hostname as well as IP, so the DNS entry lets the certificate also
             // cover connections to "localhost".
@@ -76,14 +75,14 @@ namespace WeightScale
                 generalNames
             );
 
-            // 6. Sign the certificate
+            // Sign the certificate
             ISignatureFactory signatureFactory = new Asn1SignatureFactory(
                 "SHA256WithRSA", keyPair.Private
             );
 
             var certificate = certGen.Generate(signatureFactory);
 
-            // 7. Save as PFX (include private key)
+            // Save as PFX (include private key)
             var store = new Pkcs12Store();
             var certEntry = new X509CertificateEntry(certificate);
             // The certificate and key entries share one alias, which ties them together inside the
