@@ -23,7 +23,7 @@ namespace WeightScale
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Show(Form parent)
         {
-            loadthread = new System.Threading.Thread(new ParameterizedThreadStart(LoadingProcess));
+            loadthread = new Thread(new ParameterizedThreadStart(LoadingProcess));
             loadthread.Start(parent);
         }
 
@@ -45,11 +45,11 @@ namespace WeightScale
             {
                 loadthread.Abort();
             }
-            catch (ThreadAbortException ex)
+            catch (ThreadAbortException)
             {
                 //ignore
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 //ignore
             }
@@ -68,8 +68,7 @@ namespace WeightScale
             try
             {
                 // A parent that is not a Form1 is passed on as null.
-                Form1 s = parent as Form1;
-                wait = new WaitForm(s);
+                wait = new WaitForm(parent as Form1);
                 wait.ShowDialog();
             }
             catch

@@ -62,7 +62,7 @@ namespace WeightScale
                     //ignore
                 }
 
-                FleckLog.Level = Fleck.LogLevel.Info;
+                FleckLog.Level = LogLevel.Info;
                 // The second argument enables dual stack, so the server listens on IPv4 and IPv6
                 // on socketPort.
                 server = new WebSocketServer("ws://0.0.0.0:" + GlobalStatic.socketPort, true);
@@ -140,7 +140,7 @@ namespace WeightScale
             try
             {
                 // Stop does nothing when the server is not running.
-                if (IsRunning == false)
+                if (!IsRunning)
                 {
                     return;
                 }
