@@ -30,6 +30,14 @@ namespace WeightScale
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Close()
         {
+            // Waits while the thread is still making the form and its window, so that the form is
+            // always closed by its own modal loop: an abort inside that loop would leave the other
+            // forms disabled under Mono.
+            while (loadthread != null && loadthread.IsAlive && (wait == null || !wait.IsHandleCreated))
+            {
+                Thread.Sleep(10);
+            }
+
             // When the form's window exists, closing is marshalled to its thread with BeginInvoke;
             // loadthread is then null, so the Abort below throws and is ignored.
             if (wait != null && wait.IsHandleCreated)
@@ -39,8 +47,7 @@ namespace WeightScale
                 loadthread = null;
             }
 
-            // If Close runs before the thread has created the form or its window, only the abort
-            // stops it.
+            // Otherwise loadthread has ended or was never started, so the abort stops no running loop.
             try
             {
                 loadthread.Abort();
